@@ -221,7 +221,7 @@ namespace Microsoft.SharePoint.Administration
 
         public void SaveAs(string path)
         {
-            File.Copy(Path, path);
+            File.Copy(Path, path, true);
         }
     }
 
