@@ -153,11 +153,14 @@ namespace ApplicationsCenter
             // machine is not joined to a farm, which the export handler checks.
             _farm = SPFarm.Local;
 
-            foreach (SPAlternateUrlCollection alternateUrl in _farm.AlternateUrlCollections)
+            if (_farm != null)
             {
-                foreach (SPAlternateUrl url in alternateUrl)
+                foreach (SPAlternateUrlCollection alternateUrl in _farm.AlternateUrlCollections)
                 {
-                    urlsComboBox.Items.Add(url.Uri.AbsoluteUri);
+                    foreach (SPAlternateUrl url in alternateUrl)
+                    {
+                        urlsComboBox.Items.Add(url.Uri.AbsoluteUri);
+                    }
                 }
             }
             urlsComboBox.Items.Add("Deploy Globally");
@@ -362,8 +365,8 @@ namespace ApplicationsCenter
                 try
                 {
                     bool flag = false;
-                    // A true result skips the whole redeploy. That happens when the solution is
-                    // deployed but a job is already pending, so no retraction was tried.
+                    // A true result skips the whole redeploy. That happens when a job is already
+                    // pending for the solution, so no retraction was tried, or the retraction failed.
                     if (!RetractSolution(fileName))
                     {
                         // Deletes any existing copy so that Solutions.Add starts with no solution
@@ -390,13 +393,17 @@ namespace ApplicationsCenter
 
                         }
                         // Polls once a second. Deployed is only read while no job is pending for
-                        // the solution.
+                        // the solution. If the job has ended without deploying it, the run fails.
                         while (!flag)
                         {
                             System.Threading.Thread.Sleep(1000);
                             if (!_farm.Solutions[fileName].JobExists)
                             {
                                 flag = _farm.Solutions[fileName].Deployed;
+                                if (!flag)
+                                {
+                                    throw new InvalidOperationException("Solution deployment failed");
+                                }
                             }
                         }
                         this.Dispatcher.Invoke(new Action(() => resultTextBox.Text = resultTextBox.Text + Environment.NewLine + "Solution is deployed"));
@@ -440,6 +447,8 @@ namespace ApplicationsCenter
             }
             else
             {
+                SPSite site = null;
+                SPWeb web = null;
                 try
                 {
                     bool flag = false;
@@ -448,8 +457,8 @@ namespace ApplicationsCenter
                     // The chosen URL is opened as a site, and its parent web application becomes
                     // the only deployment target. Deploy and Retract take that target as a
                     // Collection.
-                    SPSite site = new SPSite(webApplication);
-                    SPWeb web = site.OpenWeb();
+                    site = new SPSite(webApplication);
+                    web = site.OpenWeb();
                     SPWebApplication spWeb = web.Site.WebApplication;
                     webApplicationCol.Add(spWeb);
                     // Same sequence as the farm-wide branch, but deployment is checked through
@@ -476,9 +485,13 @@ namespace ApplicationsCenter
                             System.Threading.Thread.Sleep(1000);
                             if (!_farm.Solutions[fileName].JobExists)
                             {
-                                // Only this web application counts. Deployments to other web
-                                // applications do not end the wait.
+                                // Only this web application counts. If the job has ended
+                                // without deploying it there, the run fails.
                                 flag = _farm.Solutions[fileName].DeployedWebApplications.Contains(spWeb);
+                                if (!flag)
+                                {
+                                    throw new InvalidOperationException("Solution deployment failed");
+                                }
                             }
                         }
                         this.Dispatcher.Invoke(new Action(() => resultTextBox.Text = resultTextBox.Text + Environment.NewLine + "Solution is deployed"));
@@ -512,6 +525,14 @@ namespace ApplicationsCenter
                 {
                     System.Windows.Forms.MessageBox.Show(ex.Message, "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 }
+                finally
+                {
+                    // The web and the site hold unmanaged SharePoint resources.
+                    if (web != null)
+                        web.Dispose();
+                    if (site != null)
+                        site.Dispose();
+                }
 
             }
         }
@@ -519,8 +540,7 @@ namespace ApplicationsCenter
        /// <summary>
        /// Retracts the solution from one web application and waits until that application leaves
        /// DeployedWebApplications. It returns false when the solution is absent or the retraction
-       /// finished. It returns true when the solution is deployed there but a job was already
-       /// pending.
+       /// finished. It returns true when a job was already pending or the retraction failed.
        /// </summary>
        private bool RetractSolution(string fileName, SPWebApplication spWeb)
         {
@@ -543,11 +563,16 @@ namespace ApplicationsCenter
 
                         }
                         // Waits only while the solution was deployed to this web application.
-                        // Polls once a second.
+                        // Polls once a second. If the job has ended with it still deployed
+                        // there, the retraction failed.
                         while (flag)
                         {
                             System.Threading.Thread.Sleep(1000);
                             flag = _farm.Solutions[fileName].DeployedWebApplications.Contains(spWeb);
+                            if (flag && !_farm.Solutions[fileName].JobExists)
+                            {
+                                throw new InvalidOperationException("Solution retraction failed");
+                            }
                         }
                         if (!flag)
                         {
@@ -556,6 +581,7 @@ namespace ApplicationsCenter
                     }
                     else
                     {
+                        flag = true;
                         System.Windows.Forms.MessageBox.Show("Solution deployment is aborted because there's another job currently running", "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                         this.Dispatcher.Invoke(new Action(() => resultTextBox.Text = resultTextBox.Text + Environment.NewLine + "Aborted..."));
                     }
@@ -597,6 +623,10 @@ namespace ApplicationsCenter
                        {
                            System.Threading.Thread.Sleep(1000);
                            flag = _farm.Solutions[fileName].Deployed;
+                           if (flag && !_farm.Solutions[fileName].JobExists)
+                           {
+                               throw new InvalidOperationException("Solution retraction failed");
+                           }
                        }
                        if (!flag)
                        {
@@ -605,6 +635,7 @@ namespace ApplicationsCenter
                    }
                    else
                    {
+                       flag = true;
                        System.Windows.Forms.MessageBox.Show("Solution deployment is aborted because there's another job currently running", "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                        this.Dispatcher.Invoke(new Action(() => resultTextBox.Text = resultTextBox.Text + Environment.NewLine + "Aborted..."));
                    }
@@ -853,8 +884,9 @@ namespace ApplicationsCenter
 
 
             aboutTextBlock.Visibility = Visibility.Hidden;
-            // Stops the running fade on the shared storyboard before another one starts.
+            // Stops and clears the running fade on the shared storyboard before another one starts.
             storyboard.Stop(this);
+            storyboard.Children.Clear();
             TimeSpan duration = new TimeSpan(0, 0, 2);
             DoubleAnimation Animation = new DoubleAnimation();
             Animation.From = 0.0;
@@ -885,6 +917,7 @@ namespace ApplicationsCenter
         {
             aboutTextBlock.Visibility = Visibility.Hidden;
             storyboard.Stop(this);
+            storyboard.Children.Clear();
             TimeSpan duration = new TimeSpan(0, 0, 2);
             DoubleAnimation Animation = new DoubleAnimation();
             Animation.From = 0.0;

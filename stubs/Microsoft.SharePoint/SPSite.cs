@@ -5,7 +5,7 @@ using System.IO;
 using Microsoft.SharePoint.Administration;
 namespace Microsoft.SharePoint
 {
-    public class SPSite
+    public class SPSite : IDisposable
     {
         /// <summary>
         /// A URL outside the web application throws FileNotFoundException, as SharePoint does.
@@ -32,9 +32,16 @@ namespace Microsoft.SharePoint
         {
             return new SPWeb(this);
         }
+
+        /// <summary>
+        /// The stand-in holds nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public class SPWeb
+    public class SPWeb : IDisposable
     {
         internal SPWeb(SPSite site)
         {
@@ -42,5 +49,9 @@ namespace Microsoft.SharePoint
         }
 
         public SPSite Site { get; private set; }
+
+        public void Dispose()
+        {
+        }
     }
 }
