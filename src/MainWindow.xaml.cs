@@ -36,7 +36,7 @@ namespace ApplicationsCenter
         string _url = string.Empty;
         string _filePath = string.Empty;
         string _featurePath = string.Empty;
-        Thread _uIThread = Thread.CurrentThread;
+        Thread _uiThread = Thread.CurrentThread;
         /// <summary>
         /// True while "Deploy Globally" is selected. It picks the branch in DeployManager and the
         /// wording of the start message.
@@ -155,9 +155,9 @@ namespace ApplicationsCenter
 
             if (_farm != null)
             {
-                foreach (SPAlternateUrlCollection alternateUrl in _farm.AlternateUrlCollections)
+                foreach (SPAlternateUrlCollection alternateUrlCollection in _farm.AlternateUrlCollections)
                 {
-                    foreach (SPAlternateUrl url in alternateUrl)
+                    foreach (SPAlternateUrl url in alternateUrlCollection)
                     {
                         urlsComboBox.Items.Add(url.Uri.AbsoluteUri);
                     }
@@ -182,7 +182,7 @@ namespace ApplicationsCenter
                             CheckBox exportCheckbox = new CheckBox();
                             _solutionsGrid = new Grid();
 
-                            TextBlock blockField = new TextBlock();
+                            TextBlock nameField = new TextBlock();
                             TextBlock deployField = new TextBlock();
 
                             ColumnDefinition col1 = new ColumnDefinition();
@@ -204,11 +204,11 @@ namespace ApplicationsCenter
                             exportCheckbox.IsChecked = _checked;
                             exportCheckbox.IsEnabled = true;
                             exportCheckbox.HorizontalAlignment = this.HorizontalAlignment;
-                            blockField.Text = solution.DisplayName;
+                            nameField.Text = solution.DisplayName;
 
                             exportCheckbox.Margin = new Thickness(0, 2, 10, 0);
                             deployField.Margin = new Thickness(0, 0, 0, 0);
-                            blockField.Margin = new Thickness(0, 0, 0, 0);
+                            nameField.Margin = new Thickness(0, 0, 0, 0);
  
 
                             _solutionsGrid.Children.Add(exportCheckbox);
@@ -229,10 +229,10 @@ namespace ApplicationsCenter
 
                             // Overwrites the DisplayName set above. The Name is what
                             // exportButton_Click uses as the key into _farm.Solutions.
-                            blockField.Text = solution.Name;
-                            _solutionsGrid.Children.Add(blockField);
-                            Grid.SetColumn(blockField, 1);
-                            Grid.SetRow(blockField, 0);
+                            nameField.Text = solution.Name;
+                            _solutionsGrid.Children.Add(nameField);
+                            Grid.SetColumn(nameField, 1);
+                            Grid.SetRow(nameField, 0);
 
                             _solutionsGrid.Children.Add(deployField);
                             Grid.SetColumn(deployField, 2);
@@ -268,26 +268,26 @@ namespace ApplicationsCenter
                 items = GetItems();
                 if (items.Count > 0)
                 {
-                    System.Windows.Forms.FolderBrowserDialog f = new System.Windows.Forms.FolderBrowserDialog();
-                    f.ShowDialog();
+                    System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+                    folderDialog.ShowDialog();
 
                     // A cancelled dialog leaves SelectedPath empty, which falls through to the
                     // "valid path" message.
-                    if (f.SelectedPath != null && f.SelectedPath.Length > 0)
+                    if (folderDialog.SelectedPath != null && folderDialog.SelectedPath.Length > 0)
                     {
                         foreach (string item in GetItems())
                         {
                             SPPersistedFile solutionFile = _farm.Solutions[item].SolutionFile;
-                            DirectoryInfo directoryInfo = new DirectoryInfo(f.SelectedPath);
+                            DirectoryInfo directoryInfo = new DirectoryInfo(folderDialog.SelectedPath);
                             // The chosen folder is created if it is missing before each file is
                             // saved.
                             if (!directoryInfo.Exists)
                             {
                                 directoryInfo.Create();
                             }
-                            solutionFile.SaveAs(f.SelectedPath + "\\" + _farm.Solutions[item].Name);
+                            solutionFile.SaveAs(folderDialog.SelectedPath + "\\" + _farm.Solutions[item].Name);
                         }
-                        System.Windows.Forms.MessageBox.Show("Solutions exported successfully to " + f.SelectedPath, "Success", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
+                        System.Windows.Forms.MessageBox.Show("Solutions exported successfully to " + folderDialog.SelectedPath, "Success", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
                     }
                     else
                     {
@@ -320,7 +320,7 @@ namespace ApplicationsCenter
         /// <summary>
         /// Appends the reported UserState text as a new line, marshalled to the UI thread.
         /// </summary>
-        private void _worker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
+        private void worker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
             this.Dispatcher.Invoke(new Action(() => resultTextBox.Text = resultTextBox.Text + Environment.NewLine + e.UserState.ToString()));
         }
@@ -364,7 +364,7 @@ namespace ApplicationsCenter
             {
                 try
                 {
-                    bool flag = false;
+                    bool deployed = false;
                     // A true result skips the whole redeploy. That happens when a job is already
                     // pending for the solution, so no retraction was tried, or the retraction failed.
                     if (!RetractSolution(fileName))
@@ -378,9 +378,9 @@ namespace ApplicationsCenter
                         _farm.Solutions.Add(filePath);
                         Thread.Sleep(3000);
                         this.Dispatcher.Invoke(new Action(() => resultTextBox.Text = resultTextBox.Text + Environment.NewLine + "Deploying solution"));
-                        bool flag1 = false;
+                        bool deployStarted = false;
                         // Deploy is only queued once no job is pending for this solution.
-                        while (!flag1)
+                        while (!deployStarted)
                         {
                             System.Threading.Thread.Sleep(1000);
                             if (!_farm.Solutions[fileName].JobExists)
@@ -388,19 +388,19 @@ namespace ApplicationsCenter
                                 // The trailing true is the force argument. The middle true applies
                                 // to web part package assemblies.
                                 _farm.Solutions[fileName].Deploy(DateTime.Now, true, true);
-                                flag1 = true;
+                                deployStarted = true;
                             }
 
                         }
                         // Polls once a second. Deployed is only read while no job is pending for
                         // the solution. If the job has ended without deploying it, the run fails.
-                        while (!flag)
+                        while (!deployed)
                         {
                             System.Threading.Thread.Sleep(1000);
                             if (!_farm.Solutions[fileName].JobExists)
                             {
-                                flag = _farm.Solutions[fileName].Deployed;
-                                if (!flag)
+                                deployed = _farm.Solutions[fileName].Deployed;
+                                if (!deployed)
                                 {
                                     throw new InvalidOperationException("Solution deployment failed");
                                 }
@@ -451,7 +451,7 @@ namespace ApplicationsCenter
                 SPWeb web = null;
                 try
                 {
-                    bool flag = false;
+                    bool deployed = false;
                     string webAppName = string.Empty;
                     Collection<SPWebApplication> webApplicationCol = new Collection<SPWebApplication>();
                     // The chosen URL is opened as a site, and its parent web application becomes
@@ -459,36 +459,36 @@ namespace ApplicationsCenter
                     // Collection.
                     site = new SPSite(webApplication);
                     web = site.OpenWeb();
-                    SPWebApplication spWeb = web.Site.WebApplication;
-                    webApplicationCol.Add(spWeb);
+                    SPWebApplication spWebApplication = web.Site.WebApplication;
+                    webApplicationCol.Add(spWebApplication);
                     // Same sequence as the farm-wide branch, but deployment is checked through
                     // DeployedWebApplications for this one web application only.
-                    if (!RetractSolution(fileName, spWeb))
+                    if (!RetractSolution(fileName, spWebApplication))
                     {
                         RemoveSolution(fileName);
                         Thread.Sleep(3000);
                         _farm.Solutions.Add(filePath);
                         Thread.Sleep(3000);
                         this.Dispatcher.Invoke(new Action(() => resultTextBox.Text = resultTextBox.Text + Environment.NewLine + "Deploying solution"));
-                        bool flag1 = false;
-                        while (!flag1)
+                        bool deployStarted = false;
+                        while (!deployStarted)
                         {
                             if (!_farm.Solutions[fileName].JobExists)
                             {
                                 _farm.Solutions[fileName].Deploy(DateTime.Now, true, webApplicationCol, true);
-                                flag1 = true;
+                                deployStarted = true;
                             }
 
                         }
-                        while (!flag)
+                        while (!deployed)
                         {
                             System.Threading.Thread.Sleep(1000);
                             if (!_farm.Solutions[fileName].JobExists)
                             {
                                 // Only this web application counts. If the job has ended
                                 // without deploying it there, the run fails.
-                                flag = _farm.Solutions[fileName].DeployedWebApplications.Contains(spWeb);
-                                if (!flag)
+                                deployed = _farm.Solutions[fileName].DeployedWebApplications.Contains(spWebApplication);
+                                if (!deployed)
                                 {
                                     throw new InvalidOperationException("Solution deployment failed");
                                 }
@@ -542,16 +542,16 @@ namespace ApplicationsCenter
        /// DeployedWebApplications. It returns false when the solution is absent or the retraction
        /// finished. It returns true when a job was already pending or the retraction failed.
        /// </summary>
-       private bool RetractSolution(string fileName, SPWebApplication spWeb)
+       private bool RetractSolution(string fileName, SPWebApplication spWebApplication)
         {
             bool flag = false;
             Collection<SPWebApplication> webApplicationCol = new Collection<SPWebApplication>();
-            webApplicationCol.Add(spWeb);
+            webApplicationCol.Add(spWebApplication);
             if (SolutionExists(fileName))
             {
                 try
                 {
-                    flag = _farm.Solutions[fileName].DeployedWebApplications.Contains(spWeb);
+                    flag = _farm.Solutions[fileName].DeployedWebApplications.Contains(spWebApplication);
                     // A pending job means retracting now would conflict with it, so the run is
                     // reported as aborted instead.
                     if (!_farm.Solutions[fileName].JobExists)
@@ -568,7 +568,7 @@ namespace ApplicationsCenter
                         while (flag)
                         {
                             System.Threading.Thread.Sleep(1000);
-                            flag = _farm.Solutions[fileName].DeployedWebApplications.Contains(spWeb);
+                            flag = _farm.Solutions[fileName].DeployedWebApplications.Contains(spWebApplication);
                             if (flag && !_farm.Solutions[fileName].JobExists)
                             {
                                 throw new InvalidOperationException("Solution retraction failed");
@@ -710,21 +710,21 @@ namespace ApplicationsCenter
         private void fileBrowserButton_Click(object sender, RoutedEventArgs e)
         {
             
-            System.Windows.Forms.OpenFileDialog date = new System.Windows.Forms.OpenFileDialog();
-            date.Filter = "Sharepoint Project(.wsp)|*.wsp|All Files (*.*)|*.*";
-            date.FilterIndex = 1;
-            date.ShowDialog();
-            fileBrowseTextBox.Text = date.FileName;
+            System.Windows.Forms.OpenFileDialog fileDialog = new System.Windows.Forms.OpenFileDialog();
+            fileDialog.Filter = "Sharepoint Project(.wsp)|*.wsp|All Files (*.*)|*.*";
+            fileDialog.FilterIndex = 1;
+            fileDialog.ShowDialog();
+            fileBrowseTextBox.Text = fileDialog.FileName;
         }
 
         private void featureBrowserButton_Click(object sender, RoutedEventArgs e)
         {
            
-            System.Windows.Forms.OpenFileDialog date = new System.Windows.Forms.OpenFileDialog();
-            date.Filter = "Feature(.xml)|*.xml|All Files (*.*)|*.*";
-            date.FilterIndex = 1;
-            date.ShowDialog();
-            featureBrowseTextBox.Text = date.FileName;
+            System.Windows.Forms.OpenFileDialog fileDialog = new System.Windows.Forms.OpenFileDialog();
+            fileDialog.Filter = "Feature(.xml)|*.xml|All Files (*.*)|*.*";
+            fileDialog.FilterIndex = 1;
+            fileDialog.ShowDialog();
+            featureBrowseTextBox.Text = fileDialog.FileName;
         }
 
         /// <summary>
@@ -744,7 +744,7 @@ namespace ApplicationsCenter
                         // A path without a backslash starts nothing and shows no message.
                         if (fileBrowseTextBox.Text.Contains('\\'))
                         {
-                            BackgroundWorker _worker = new BackgroundWorker();
+                            BackgroundWorker worker = new BackgroundWorker();
                             int lastIndex = 0;
                             // The file name is the last path segment. Example: "C:\pkgs\my.wsp"
                             // splits into three parts, and index 2 gives "my.wsp".
@@ -770,14 +770,14 @@ namespace ApplicationsCenter
                                     {
                                         resultTextBox.Text = "Attempting to deploy " + _fileName + " to web application " + urlsComboBox.SelectedValue.ToString() + Environment.NewLine;
                                     }
-                                    _worker.DoWork += new DoWorkEventHandler(worker_DoWork);
-                                    _worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
-                                    _worker.WorkerReportsProgress = true;
-                                    _worker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(_worker_ProgressChanged);
+                                    worker.DoWork += new DoWorkEventHandler(worker_DoWork);
+                                    worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
+                                    worker.WorkerReportsProgress = true;
+                                    worker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(worker_ProgressChanged);
                                     // BackgroundWorker was started on the UI thread, so
                                     // RunWorkerCompleted comes back on that thread and can touch
                                     // controls directly.
-                                    _worker.RunWorkerAsync();
+                                    worker.RunWorkerAsync();
 
                                     featureBrowseTextBox.IsEnabled = false;
                                     featureBrowserButton.IsEnabled = false;
@@ -802,11 +802,11 @@ namespace ApplicationsCenter
                                 {
                                     resultTextBox.Text = "Attempting to deploy " + _fileName + " to web application " + urlsComboBox.SelectedValue.ToString() + Environment.NewLine;
                                 }
-                                _worker.DoWork += new DoWorkEventHandler(worker_DoWork);
-                                _worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
-                                _worker.WorkerReportsProgress = true;
-                                _worker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(_worker_ProgressChanged);
-                                _worker.RunWorkerAsync();
+                                worker.DoWork += new DoWorkEventHandler(worker_DoWork);
+                                worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
+                                worker.WorkerReportsProgress = true;
+                                worker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(worker_ProgressChanged);
+                                worker.RunWorkerAsync();
 
                                 featureBrowseTextBox.IsEnabled = false;
                                 featureBrowserButton.IsEnabled = false;
