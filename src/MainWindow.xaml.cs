@@ -173,7 +173,6 @@ namespace ApplicationsCenter
                     {
                         foreach(SPSolution solution in solutionCollection)
                         {
-                            SPPersistedFile solutionFile = solution.SolutionFile;
 
 
 
@@ -264,8 +263,7 @@ namespace ApplicationsCenter
         {
             if (_farm != null)
             {
-                List<string> items = new List<string>();
-                items = GetItems();
+                List<string> items = GetItems();
                 if (items.Count > 0)
                 {
                     System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
@@ -574,10 +572,6 @@ namespace ApplicationsCenter
                                 throw new InvalidOperationException("Solution retraction failed");
                             }
                         }
-                        if (!flag)
-                        {
-                            flag = false;
-                        }
                     }
                     else
                     {
@@ -627,10 +621,6 @@ namespace ApplicationsCenter
                            {
                                throw new InvalidOperationException("Solution retraction failed");
                            }
-                       }
-                       if (!flag)
-                       {
-                           flag = false;
                        }
                    }
                    else
@@ -745,12 +735,10 @@ namespace ApplicationsCenter
                         if (fileBrowseTextBox.Text.Contains('\\'))
                         {
                             BackgroundWorker worker = new BackgroundWorker();
-                            int lastIndex = 0;
                             // The file name is the last path segment. Example: "C:\pkgs\my.wsp"
                             // splits into three parts, and index 2 gives "my.wsp".
                             string[] fileNames = fileBrowseTextBox.Text.Split('\\');
-                            lastIndex = fileNames.Length;
-                            _fileName = fileNames[lastIndex - 1];
+                            _fileName = fileNames[fileNames.Length - 1];
                             _url = urlsComboBox.SelectedValue.ToString();
                             _filePath = fileBrowseTextBox.Text;
                             // Copied even when the checkbox is unchecked. DeployManager uses it
