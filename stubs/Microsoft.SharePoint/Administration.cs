@@ -183,14 +183,14 @@ namespace Microsoft.SharePoint.Administration
             }
         }
 
-        public void Deploy(DateTime globalInstallWPPackDlls, bool installGlobalAssemblies, bool force)
+        public void Deploy(DateTime jobTime, bool globalInstallWPPackDlls, bool force)
         {
             File.WriteAllText(_marker, string.Empty);
         }
 
-        public void Deploy(DateTime globalInstallWPPackDlls, bool installGlobalAssemblies, Collection<SPWebApplication> webApplications, bool force)
+        public void Deploy(DateTime jobTime, bool globalInstallWPPackDlls, Collection<SPWebApplication> webApplications, bool force)
         {
-            Deploy(globalInstallWPPackDlls, installGlobalAssemblies, force);
+            Deploy(jobTime, globalInstallWPPackDlls, force);
         }
 
         public void Retract(DateTime jobTime)
